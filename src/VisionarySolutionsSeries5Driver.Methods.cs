@@ -479,10 +479,10 @@ namespace RalveLin
 
             var messageSent = await SendCommandMessage(
                 "CMD=START&UNIT.ID=ALL" +
-                $"&VW.MAX_ROWS={maxColumns}" +
-                $"&VW.MAX_COLUMNS={maxRows}" +
-                $"&VW.ROW={column}" +
-                $"&VW.COLUMN={row}&VW.ACTIVE=TRUE&CMD=END");
+                $"&VW.MAX_ROWS={maxRows}" +
+                $"&VW.MAX_COLUMNS={maxColumns}" +
+                $"&VW.ROW={row}" +
+                $"&VW.COLUMN={column}&VW.ACTIVE=TRUE&CMD=END");
             if (!messageSent)
             {
                 ClassLogger.Warning(

@@ -1,0 +1,9 @@
+namespace RalveLin
+{
+    public enum DacMuxMode
+    {
+        NotSet,
+        Hdmi,
+        Analog
+    }
+}

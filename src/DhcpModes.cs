@@ -1,0 +1,8 @@
+namespace RalveLin
+{
+    public enum DhcpModes
+    {
+        Dhcp,
+        Static
+    }
+}

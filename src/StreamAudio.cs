@@ -1,0 +1,11 @@
+namespace RalveLin
+{
+    public enum StreamAudio
+    {
+        NotSet,
+        Hdmi,
+        Analog,
+        Dante,
+        Stream
+    }
+}

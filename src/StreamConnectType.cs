@@ -1,0 +1,11 @@
+namespace RalveLin
+{
+    public enum StreamConnectType
+    {
+        True,
+        False,
+        Audio,
+        Video,
+        Usb
+    }
+}

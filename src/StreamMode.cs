@@ -1,0 +1,9 @@
+namespace RalveLin
+{
+    public enum StreamMode
+    {
+        NotSet,
+        Unicast,
+        Multicast
+    }
+}

@@ -1,0 +1,9 @@
+namespace RalveLin
+{
+    public enum UsbMode
+    {
+        Auto,
+        Host,
+        Device
+    }
+}

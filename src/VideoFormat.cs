@@ -1,0 +1,9 @@
+namespace RalveLin
+{
+    public enum VideoFormat
+    {
+        NotSet,
+        Auto,
+        Passthrough
+    }
+}

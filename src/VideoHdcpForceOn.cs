@@ -1,0 +1,9 @@
+namespace RalveLin
+{
+    public enum VideoHdcpForceOn
+    {
+        NotSet,
+        Off,
+        On
+    }
+}

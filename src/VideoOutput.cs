@@ -1,0 +1,10 @@
+namespace RalveLin
+{
+    public enum VideoOutput
+    {
+        Normal,
+        Off,
+        Standby,
+        Logo
+    }
+}

@@ -1,0 +1,9 @@
+namespace RalveLin
+{
+    public enum VideoWallStretch
+    {
+        NotSet,
+        Fit,
+        Stretch
+    }
+}
