@@ -254,6 +254,7 @@ namespace RalveLin
                 }
                 catch (Exception e)
                 {
+                    ResponseReceived -= EventSubscriber;
                     //handle in case the token was caught during an await
                     if (_cancelActivities.IsCancellationRequested) return false;
                     ClassLogger.Debug("[{Device}]: Error while sending message {Error}", this, e.Message);
@@ -262,6 +263,7 @@ namespace RalveLin
 
                 //Wait for the message to be acknowledged, or for us to time out
                 var t = await Task.WhenAny(messageTask, timeout.Task);
+                ResponseReceived -= EventSubscriber;
 
                 //Handle another race condition where the driver was Unregistered, by a consumer call. The setup the method before we got a response.
                 //If we want to be safe, use a new instance of the driver for a second connection.

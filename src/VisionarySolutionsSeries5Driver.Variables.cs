@@ -32,7 +32,7 @@ namespace RalveLin
         /// </summary>
         private const string BAD_STATUS = "API.STATUS=ERROR:-1\n";
         private const string BAD_COMMAND1 = "API.STATUS=BAD_COMMAND\n";
-        private const string BAD_COMMAND2 = "&API=No valid CMD=END found.";
+        private const string BAD_COMMAND2 = "&API=No valid CMD=END found.\n";
         /// <summary>
         /// The leading '&amp;' also means these patterns match only where the status follows
         /// another field.

@@ -92,14 +92,15 @@ namespace RalveLin
         /// </summary>
         private void StartPolling()
         {
-            // The GPIO timer is started and stopped separately by ProcessGpio, depending on the
-            // unit's reported GPIO Enabled state.
+            // The GPIO timer is also started and stopped by ProcessGpio, depending on the unit's
+            // reported GPIO Enabled state; here it resumes only while that state is enabled.
             ClassLogger.Debug("[{Device}]: Starting Status Poll. Polling every {PollTime}", this, STATUS_POLL_TIME);
             _statusPollTimer.Start();
             ClassLogger.Debug("[{Device}]: Starting Video Timing Poll. Polling every {PollTime}", this, VIDEO_TIMING_POLL_TIME);
             _videoTimingPollTimer.Start();
             ClassLogger.Debug("[{Device}]: Starting Audio Info Poll. Polling every {PollTime}", this, AUDIO_INFO_POLL_TIME);
             _audioInfoPollTimer.Start();
+            if (Gpio.Enabled) StartGpioPoll();
         }
 
         /// <summary>
@@ -123,6 +124,7 @@ namespace RalveLin
             _videoTimingPollTimer.Stop();
             ClassLogger.Debug("[{Device}]: Stopping Audio Info Poll", this);
             _audioInfoPollTimer.Stop();
+            StopGpioPoll();
         }
 
         private void StartGpioPoll()

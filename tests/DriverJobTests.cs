@@ -91,8 +91,11 @@ namespace RalveLin.Tests
 
             driver.DisablePolling();
             var late = Next<AudioEventArgs>(h => driver.AudioChanged += h, 7);
+            var lateGpio = Next<GpioEventArgs>(h => driver.GpioChanged += h, 7);
             unit.Settings["AUDIO.VOLUME"] = "20";
+            unit.Settings["UNIT.GPIO_IN2"] = "FALSE";
             await Assert.ThrowsAsync<TimeoutException>(() => late);
+            await Assert.ThrowsAsync<TimeoutException>(() => lateGpio);
         }
 
         [Fact]

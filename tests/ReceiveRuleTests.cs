@@ -62,7 +62,7 @@ namespace RalveLin.Tests
             var timing = DriverJobTests.Next<VideoTimingEventArgs>(h => driver.VideoTimingChanged += h);
             var audioInfo = DriverJobTests.Next<AudioInfoEventArgs>(h => driver.AudioInfoChanged += h);
 
-            line.Feed(Timing + "CMD=START&QUERY.AUDIO_INFO=TRUE&AUDIO.INFO=format: AC3\n&API.STATUS=SUCCESS_QUERY\n");
+            line.Feed(Timing + "CMD=START&QUERY.AUDIO_INFO=TRUE&AUDIO.INFO=Format: AC3\n&API.STATUS=SUCCESS_QUERY\n");
 
             Assert.Equal(720, (await timing).VerticalResolution);
             Assert.Equal("AC3", (await audioInfo).Format);

@@ -188,7 +188,7 @@ namespace RalveLin.State
                 this.Source = source;
             }
 
-            if(data.TryGetValue("format", out string format))
+            if(data.TryGetValue("Format", out string format))
             {
                 this.Format = format;
             }

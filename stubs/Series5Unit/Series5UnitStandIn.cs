@@ -41,7 +41,7 @@ namespace Series5Unit
                 ["VW.VISIBLE_HEIGHT"] = "0",
                 ["AUDIO.MUTE"] = "FALSE", ["AUDIO.DAC_MUTE"] = "FALSE", ["AUDIO.HDMI_MUTE"] = "FALSE",
                 ["AUDIO.DAC_MUX"] = "HDMI", ["AUDIO.VOLUME"] = "80",
-                ["AUDIO.INFO"] = "State: ON\nSource: HDMI\nformat: PCM\nType: LPCM\nSample Freq: 48 kHz\n" +
+                ["AUDIO.INFO"] = "State: ON\nSource: HDMI\nFormat: PCM\nType: LPCM\nSample Freq: 48 kHz\n" +
                                  "Sample Size: 24\nValid Ch: 2\n",
                 ["USB.ENABLED"] = "TRUE", ["USB.MODE"] = "AUTO", ["USB.KVM_FAST"] = "FALSE"
             });
