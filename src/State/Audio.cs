@@ -105,27 +105,27 @@ namespace RalveLin.State
         /// </summary>
         internal bool ProcessNewData(IReadOnlyDictionary<string, string> audioData)
         {
-            if(audioData.TryGetValue("DAC_MUTE", out string dAC_MUTE))
+            if(audioData.TryGetValue("DAC_MUTE", out string dacMute))
             {
-                DacMute = dAC_MUTE.ParseBool();
+                DacMute = dacMute.ParseBool();
             }
             
-            if(audioData.TryGetValue("DAC_MUX", out string dAC_MUX))
+            if(audioData.TryGetValue("DAC_MUX", out string dacMux))
             {
                 // Text that names no DacMuxMode member is stored as NotSet.
-                DacMux = dAC_MUX.ParseEnum(DacMuxMode.NotSet);
+                DacMux = dacMux.ParseEnum(DacMuxMode.NotSet);
             }
             
-            if(audioData.TryGetValue("MUTE", out string mUTE))
+            if(audioData.TryGetValue("MUTE", out string mute))
             {
-                Mute = mUTE.ParseBool();
+                Mute = mute.ParseBool();
             }
             
-            if(audioData.TryGetValue("VOLUME", out string vOLUME))
+            if(audioData.TryGetValue("VOLUME", out string volume))
             {
                 // Unparsable volume text is stored as 0, which counts as a change if the previous
                 // volume was not 0.
-                Volume = vOLUME.ParseUInt();
+                Volume = volume.ParseUInt();
             }
             // Reads and clears the flag, so the result covers only this call plus any setter calls
             // made since the last read.

@@ -184,39 +184,39 @@ namespace RalveLin.State
         /// </summary>
         internal bool ProcessNewData(IReadOnlyDictionary<string, string> unitData)
         {
-            if(unitData.TryGetValue("DUET_INSTALLED", out string dUET_INSTALLED))
+            if(unitData.TryGetValue("DUET_INSTALLED", out string duetInstalled))
             {
-                DuetInstalled = dUET_INSTALLED.ParseBool();
+                DuetInstalled = duetInstalled.ParseBool();
             }
 
-            if(unitData.TryGetValue("MAC_ADDRESS", out string mAC_ADDRESS))
+            if(unitData.TryGetValue("MAC_ADDRESS", out string macAddress))
             {
-                MacAddress = mAC_ADDRESS;
+                MacAddress = macAddress;
             }
 
-            if(unitData.TryGetValue("FIRMWARE", out string fIRMWARE))
+            if(unitData.TryGetValue("FIRMWARE", out string firmware))
             {
-                Firmware = fIRMWARE;
+                Firmware = firmware;
             }
             
-            if(unitData.TryGetValue("FIRMWARE_DATE", out string fIRMWARE_DATE))
+            if(unitData.TryGetValue("FIRMWARE_DATE", out string firmwareDate))
             {
-                FirmwareDate = fIRMWARE_DATE;
+                FirmwareDate = firmwareDate;
             }
             
-            if(unitData.TryGetValue("ID", out string iD))
+            if(unitData.TryGetValue("ID", out string id))
             {
-                Id = iD;
+                Id = id;
             }
             
-            if(unitData.TryGetValue("MODEL", out string mODEL))
+            if(unitData.TryGetValue("MODEL", out string model))
             {
-                Model = mODEL;
+                Model = model;
             }
             
-            if(unitData.TryGetValue("SERIAL", out string sERIAL))
+            if(unitData.TryGetValue("SERIAL", out string serial))
             {
-                Serial = sERIAL;
+                Serial = serial;
             }
             return this.ChangedSinceUpdate;
         }

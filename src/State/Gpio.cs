@@ -119,25 +119,25 @@ namespace RalveLin.State
         /// </summary>
         internal bool ProcessNewData(IReadOnlyDictionary<string, string> gpioData)
         {
-            if(gpioData.TryGetValue("ENABLED", out string eNABLED))
+            if(gpioData.TryGetValue("ENABLED", out string enabled))
             {
-                Enabled = eNABLED.ParseBool();
+                Enabled = enabled.ParseBool();
             }
-            if(gpioData.TryGetValue("GPIO_IN1", out string gPIO_IN1))
+            if(gpioData.TryGetValue("GPIO_IN1", out string gpioIn1))
             {
-                GpioIn1 = gPIO_IN1.ParseBool();
+                GpioIn1 = gpioIn1.ParseBool();
             }
-            if(gpioData.TryGetValue("GPIO_IN2", out string gPIO_IN2))
+            if(gpioData.TryGetValue("GPIO_IN2", out string gpioIn2))
             {
-                GpioIn2 = gPIO_IN2.ParseBool();
+                GpioIn2 = gpioIn2.ParseBool();
             }
-            if(gpioData.TryGetValue("GPIO_OUT1", out string gPIO_OUT1))
+            if(gpioData.TryGetValue("GPIO_OUT1", out string gpioOut1))
             {
-                GpioOut1 = gPIO_OUT1.ParseBool();
+                GpioOut1 = gpioOut1.ParseBool();
             }
-            if(gpioData.TryGetValue("GPIO_OUT2", out string gPIOut))
+            if(gpioData.TryGetValue("GPIO_OUT2", out string gpioOut2))
             {
-                GpioOut2 = gPIOut.ParseBool();
+                GpioOut2 = gpioOut2.ParseBool();
             }
             return this.ChangedSinceUpdate;
         }

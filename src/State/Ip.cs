@@ -278,67 +278,67 @@ namespace RalveLin.State
         {
             // Every address is normalized by ParseIpAddress, so bad text is stored as
             // 255.255.255.255.
-            if(ipData.TryGetValue("ADDRESS", out string aDD))
+            if(ipData.TryGetValue("ADDRESS", out string address))
             {
-                Address = aDD.ParseIpAddress();
+                Address = address.ParseIpAddress();
             }
             
-            if(ipData.TryGetValue("DNS_SERVER", out string dNS))
+            if(ipData.TryGetValue("DNS_SERVER", out string dnsServer))
             {
-                DnsServer = dNS.ParseIpAddress();
+                DnsServer = dnsServer.ParseIpAddress();
             }
             
-            if(ipData.TryGetValue("GATEWAY", out string gAT))
+            if(ipData.TryGetValue("GATEWAY", out string gateway))
             {
-                Gateway = gAT.ParseIpAddress();
+                Gateway = gateway.ParseIpAddress();
             }
             
-            if(ipData.TryGetValue("NETMASK", out string nET))
+            if(ipData.TryGetValue("NETMASK", out string netMask))
             {
-                NetMask = nET.ParseIpAddress();
+                NetMask = netMask.ParseIpAddress();
             }
             
-            if(ipData.TryGetValue("STATIC_ADDRESS", out string sTA))
+            if(ipData.TryGetValue("STATIC_ADDRESS", out string staticAddress))
             {
-                StaticAddress = sTA.ParseIpAddress();
+                StaticAddress = staticAddress.ParseIpAddress();
             }
             
-            if(ipData.TryGetValue("STATIC_DNS_SERVER", out string sTAT))
+            if(ipData.TryGetValue("STATIC_DNS_SERVER", out string staticDnsServer))
             {
-                StaticDnsServer = sTAT.ParseIpAddress();
+                StaticDnsServer = staticDnsServer.ParseIpAddress();
             }
             
-            if(ipData.TryGetValue("STATIC_GATEWAY", out string sTATIC_GATEWAY))
+            if(ipData.TryGetValue("STATIC_GATEWAY", out string staticGateway))
             {
-                StaticGateway = sTATIC_GATEWAY.ParseIpAddress();
+                StaticGateway = staticGateway.ParseIpAddress();
             }
             
-            if(ipData.TryGetValue("STATIC_NETMASK", out string sTATIC_NETMASK))
+            if(ipData.TryGetValue("STATIC_NETMASK", out string staticNetMask))
             {
-                StaticNetMask = sTATIC_NETMASK.ParseIpAddress();
+                StaticNetMask = staticNetMask.ParseIpAddress();
             }
             
-            if(ipData.TryGetValue("MODE", out string mODE))
+            if(ipData.TryGetValue("MODE", out string mode))
             {
                 // Unknown mode text falls back to Dhcp, so the getters then return the
                 // DHCP-assigned values.
-                DhcpMode = mODE.ParseEnum(DhcpModes.Dhcp);
+                DhcpMode = mode.ParseEnum(DhcpModes.Dhcp);
             }
             
-            if(ipData.TryGetValue("VLAN_TAG_DANTE", out string vLAN_DANTE))
+            if(ipData.TryGetValue("VLAN_TAG_DANTE", out string vlanTagDante))
             {
                 // Unparsable VLAN tags are stored as 0.
-                VlanTagDante = vLAN_DANTE.ParseUInt();
+                VlanTagDante = vlanTagDante.ParseUInt();
             }
             
-            if(ipData.TryGetValue("VLAN_TAG_STREAM", out string vLAN_STREAM))
+            if(ipData.TryGetValue("VLAN_TAG_STREAM", out string vlanTagStream))
             {
-                VlanTagStream = vLAN_STREAM.ParseUInt();
+                VlanTagStream = vlanTagStream.ParseUInt();
             }
             
-            if(ipData.TryGetValue("VLAN_TRUNK_MODE", out string vLAN_TRUNK))
+            if(ipData.TryGetValue("VLAN_TRUNK_MODE", out string vlanTrunkMode))
             {
-                VlanTrunkMode = vLAN_TRUNK.ParseBool();
+                VlanTrunkMode = vlanTrunkMode.ParseBool();
             }
             // Reads and clears the flag, covering dynamic and static fields alike.
             return this.ChangedSinceUpdate;

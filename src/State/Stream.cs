@@ -155,41 +155,41 @@ namespace RalveLin.State
         /// </summary>
         internal bool ProcessNewData(IReadOnlyDictionary<string, string> streamData)
         {
-            if(streamData.TryGetValue("HOST", out string hOST))
+            if(streamData.TryGetValue("HOST", out string host))
             {
-                Host = hOST;
+                Host = host;
             }
             
-            if(streamData.TryGetValue("HOST_AUDIO", out string hOST_AUDIO))
+            if(streamData.TryGetValue("HOST_AUDIO", out string hostAudio))
             {
-                HostAudio = hOST_AUDIO;
+                HostAudio = hostAudio;
             }
             
-            if(streamData.TryGetValue("HOST_USB", out string hOST_USB))
+            if(streamData.TryGetValue("HOST_USB", out string hostUsb))
             {
-                HostUsb = hOST_USB;
+                HostUsb = hostUsb;
             }
             
-            if(streamData.TryGetValue("HOST_VIDEO", out string hOST_VIDEO))
+            if(streamData.TryGetValue("HOST_VIDEO", out string hostVideo))
             {
-                HostVideo = hOST_VIDEO;
+                HostVideo = hostVideo;
             }
             
-            if(streamData.TryGetValue("CONNECT", out string cONNECT))
+            if(streamData.TryGetValue("CONNECT", out string connect))
             {
                 // Unknown connect text falls back to True rather than NotSet, unlike Mode and
                 // Audio.
-                ConnectType = cONNECT.ParseEnum(StreamConnectType.True);
+                ConnectType = connect.ParseEnum(StreamConnectType.True);
             }
             
-            if(streamData.TryGetValue("MODE", out string mODE))
+            if(streamData.TryGetValue("MODE", out string mode))
             {
-                Mode = mODE.ParseEnum(StreamMode.NotSet);
+                Mode = mode.ParseEnum(StreamMode.NotSet);
             }
             
-            if(streamData.TryGetValue("AUDIO", out string aUDIO))
+            if(streamData.TryGetValue("AUDIO", out string audio))
             {
-                this.Audio = aUDIO.ParseEnum(StreamAudio.NotSet);
+                this.Audio = audio.ParseEnum(StreamAudio.NotSet);
             }
             return this.ChangedSinceUpdate;
         }

@@ -80,20 +80,20 @@ namespace RalveLin.State
 
         internal bool ProcessNewData(IReadOnlyDictionary<string, string> usbData)
         {
-            if(usbData.TryGetValue("KVM_FAST", out string kVM_FAST))
+            if(usbData.TryGetValue("KVM_FAST", out string kvmFast))
             {
-                KvmFast = kVM_FAST.ParseBool();
+                KvmFast = kvmFast.ParseBool();
             }
             
-            if(usbData.TryGetValue("MODE", out string mODE))
+            if(usbData.TryGetValue("MODE", out string mode))
             {
                 // Unknown mode text falls back to Auto.
-                this.UsbMode = mODE.ParseEnum(UsbMode.Auto);
+                this.UsbMode = mode.ParseEnum(UsbMode.Auto);
             }
             
-            if(usbData.TryGetValue("ENABLED", out string eNABLED))
+            if(usbData.TryGetValue("ENABLED", out string enabled))
             {
-                Enabled = eNABLED.ParseBool();
+                Enabled = enabled.ParseBool();
             }
             return this.ChangedSinceUpdate;
         }

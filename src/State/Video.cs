@@ -155,39 +155,39 @@ namespace RalveLin.State
         /// </summary>
         internal bool ProcessNewData(IReadOnlyDictionary<string, string> videoData)
         {
-            if(videoData.TryGetValue("OUTPUT", out string oUTPUT))
+            if(videoData.TryGetValue("OUTPUT", out string output))
             {
-                Output = oUTPUT.ParseEnum(VideoOutput.Normal);
+                Output = output.ParseEnum(VideoOutput.Normal);
             }
             
-            if(videoData.TryGetValue("FORMAT", out string fORMAT))
+            if(videoData.TryGetValue("FORMAT", out string format))
             {
-                Format = fORMAT.ParseEnum(VideoFormat.NotSet);
+                Format = format.ParseEnum(VideoFormat.NotSet);
             }
             
-            if(videoData.TryGetValue("GENLOCK", out string gENLOCK))
+            if(videoData.TryGetValue("GENLOCK", out string genLock))
             {
-                GenLock = gENLOCK.ParseBool();
+                GenLock = genLock.ParseBool();
             }
             
-            if(videoData.TryGetValue("HDCP_FORCE_ON", out string hDCP_FORCE_ON))
+            if(videoData.TryGetValue("HDCP_FORCE_ON", out string hdcpForceOn))
             {
-                HdcpForceOn = hDCP_FORCE_ON.ParseEnum(VideoHdcpForceOn.NotSet);
+                HdcpForceOn = hdcpForceOn.ParseEnum(VideoHdcpForceOn.NotSet);
             }
             
-            if(videoData.TryGetValue("POWER_SAVE", out string pOWER_SAVE))
+            if(videoData.TryGetValue("POWER_SAVE", out string powerSave))
             {
-                PowerSave = pOWER_SAVE.ParseBool();
+                PowerSave = powerSave.ParseBool();
             }
             
-            if(videoData.TryGetValue("SOURCE_TIMEOUT", out string sOURCE_TIMEOUT))
+            if(videoData.TryGetValue("SOURCE_TIMEOUT", out string sourceTimeout))
             {
-                SourceTimeout = sOURCE_TIMEOUT.ParseBool();
+                SourceTimeout = sourceTimeout.ParseBool();
             }
             
-            if(videoData.TryGetValue("OSD_TEXT", out string oSD_TEXT))
+            if(videoData.TryGetValue("OSD_TEXT", out string osdText))
             {
-                OsdText = oSD_TEXT;
+                OsdText = osdText;
             }
             return this.ChangedSinceUpdate;
         }

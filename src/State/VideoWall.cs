@@ -246,64 +246,64 @@ namespace RalveLin.State
         /// </summary>
         internal bool ProcessNewData(IReadOnlyDictionary<string, string> videoWallData)
         {
-            if(videoWallData.TryGetValue("ENABLED", out string eNABLED))
+            if(videoWallData.TryGetValue("ENABLED", out string enabled))
             {
-                Enabled = eNABLED.ParseBool();
+                Enabled = enabled.ParseBool();
             }
             
-            if(videoWallData.TryGetValue("ACTIVE", out string aCTIVE))
+            if(videoWallData.TryGetValue("ACTIVE", out string active))
             {
-                Active = aCTIVE.ParseBool();
+                Active = active.ParseBool();
             }
             
-            if(videoWallData.TryGetValue("MAX_ROWS", out string mAX_ROWS))
+            if(videoWallData.TryGetValue("MAX_ROWS", out string maxRows))
             {
-                MaxRows = mAX_ROWS.ParseUShort();
+                MaxRows = maxRows.ParseUShort();
             }
             
-            if(videoWallData.TryGetValue("MAX_COLUMNS", out string mAX_COLUMNS))
+            if(videoWallData.TryGetValue("MAX_COLUMNS", out string maxColumns))
             {
-                MaxColumns = mAX_COLUMNS.ParseUShort();
+                MaxColumns = maxColumns.ParseUShort();
             }
             
-            if(videoWallData.TryGetValue("ROW", out string rOW))
+            if(videoWallData.TryGetValue("ROW", out string row))
             {
-                Row = rOW.ParseUShort();
+                Row = row.ParseUShort();
             }
             
-            if(videoWallData.TryGetValue("COLUMN", out string cOLUMN))
+            if(videoWallData.TryGetValue("COLUMN", out string column))
             {
-                Column = cOLUMN.ParseUShort();
+                Column = column.ParseUShort();
             }
             
-            if(videoWallData.TryGetValue("ROTATE", out string rOTATE))
+            if(videoWallData.TryGetValue("ROTATE", out string rotate))
             {
-                Rotate = rOTATE.ParseEnum(VideoWallRotation.Rotate0);
+                Rotate = rotate.ParseEnum(VideoWallRotation.Rotate0);
             }
             
-            if(videoWallData.TryGetValue("STRETCH", out string sTRETCH))
+            if(videoWallData.TryGetValue("STRETCH", out string stretch))
             {
-                Stretch = sTRETCH.ParseEnum(VideoWallStretch.NotSet);
+                Stretch = stretch.ParseEnum(VideoWallStretch.NotSet);
             }
             
-            if(videoWallData.TryGetValue("OVERALL_WIDTH", out string oVERALL_WIDTH))
+            if(videoWallData.TryGetValue("OVERALL_WIDTH", out string overallWidth))
             {
-                OverallWidth = oVERALL_WIDTH.ParseUShort();
+                OverallWidth = overallWidth.ParseUShort();
             }
             
-            if(videoWallData.TryGetValue("OVERALL_HEIGHT", out string oVERALL_HEIGHT))
+            if(videoWallData.TryGetValue("OVERALL_HEIGHT", out string overallHeight))
             {
-                OverallHeight = oVERALL_HEIGHT.ParseUShort();
+                OverallHeight = overallHeight.ParseUShort();
             }
             
-            if(videoWallData.TryGetValue("VISIBLE_WIDTH", out string vISIBLE_WIDTH))
+            if(videoWallData.TryGetValue("VISIBLE_WIDTH", out string visibleWidth))
             {
-                VisibleWidth = vISIBLE_WIDTH.ParseUShort();
+                VisibleWidth = visibleWidth.ParseUShort();
             }
             
-            if(videoWallData.TryGetValue("VISIBLE_HEIGHT", out string vISIBLE_HEIGHT))
+            if(videoWallData.TryGetValue("VISIBLE_HEIGHT", out string visibleHeight))
             {
-                VisibleHeight = vISIBLE_HEIGHT.ParseUShort();
+                VisibleHeight = visibleHeight.ParseUShort();
             }
             return this.ChangedSinceUpdate;
         }
