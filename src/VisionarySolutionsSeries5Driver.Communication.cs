@@ -160,8 +160,7 @@ namespace RalveLin
             {
                 ClassLogger.Verbose("[{Device}]: Buffer timer triggered", this);
                 //If the buffer is not empty, and we got to the reset, then something went wrong and we should clear the buffer
-                var len = _buffer.Length;
-                if (len <= 0) return;
+                if (_buffer.Length <= 0) return;
                 ClassLogger.Information("[{Device}]: Buffer Timer Elapsed. Buffer not empty. Clearing Buffer", this);
                 _buffer.Clear();
             };
