@@ -308,8 +308,8 @@ namespace RalveLin
         private void ProcessIp(IReadOnlyDictionary<string, string> ipProps)
         {
             // True when any IP field differs from the stored values.
-            var incomingIpData = Ip.ProcessNewData(ipProps);
-            if (!incomingIpData) return;
+            var updated = Ip.ProcessNewData(ipProps);
+            if (!updated) return;
 
             SendIpUpdate();
         }
@@ -468,9 +468,9 @@ namespace RalveLin
 
             // The literal "Not Available" resets the timing to a no-signal state instead of being
             // parsed. Trimming first lets trailing whitespace or a newline still match.
-            var incomingData = timingProps == "Not Available" ? VideoTiming.SetNoTimingInfo() : VideoTiming.ProcessNewData(timingProps);
+            var updated = timingProps == "Not Available" ? VideoTiming.SetNoTimingInfo() : VideoTiming.ProcessNewData(timingProps);
 
-            if (!incomingData) return;
+            if (!updated) return;
             SendVideoTimingUpdate();
         }
 
@@ -789,7 +789,7 @@ namespace RalveLin
                     if (dict.TryGetValue("AUDIO", out var audioInfo))
                     {
                         // Only AUDIO.INFO is used; it is passed on as one unparsed string.
-                        if (audioInfo.TryGetValue("INFO", out var format)) ProcessAudioInfo(format);
+                        if (audioInfo.TryGetValue("INFO", out var info)) ProcessAudioInfo(info);
                     }
                 }
             }

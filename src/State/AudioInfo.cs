@@ -154,12 +154,12 @@ namespace RalveLin.State
         /// Unlike the other state classes this takes the raw reply text; a null string throws at
         /// Split.
         /// </summary>
-        internal bool ProcessNewData(string timing)
+        internal bool ProcessNewData(string audioInfo)
         {
             // parse raw audioinfo data into strings
             var data = new Dictionary<string, string>();
             // Splits on "\n" only; a trailing "\r" on a line is removed by Trim below.
-            var pairs = timing.Split(new string[] { "\n" }, System.StringSplitOptions.None);
+            var pairs = audioInfo.Split(new string[] { "\n" }, System.StringSplitOptions.None);
 
             foreach (var pair in pairs)
             {
