@@ -107,7 +107,6 @@ namespace RalveLin
 
                 //an open socket a polling issue means the connection went bad without telling us. Adapter could have died, so we stop all polls until we are told we are still connected. 
                 StopPolling();
-                StopGpioPoll();
 
                 //Buffer handling
                 _buffer.Clear();
